@@ -207,9 +207,9 @@ namespace PX.Data
 				foreach (MethodInfo method in owner.GetType().GetMethods(all).Where(m => m.GetParameters().FirstOrDefault()?.ParameterType == typeof(PXCache)))
 				{
 					Action<PXCache, EventArgs> earlier = graph.Handlers.GetValueOrDefault(method.Name) ?? ((sender, e) => { });
-					Type baseEvent = method.GetParameters().ElementAtOrDefault(2)?.ParameterType;
+					Delegate baseEvent = method.GetParameters().Length < 3 ? null : Delegate.CreateDelegate(method.GetParameters()[2].ParameterType, earlier.Target, earlier.Method);
 					graph.Handlers[method.Name] = baseEvent != null
-						? (sender, e) => method.Invoke(owner, [sender, e, Delegate.CreateDelegate(baseEvent, earlier, earlier.GetType().GetMethod("Invoke"))])
+						? (sender, e) => method.Invoke(owner, [sender, e, baseEvent])
 						: (sender, e) => { earlier(sender, e); method.Invoke(owner, [sender, e]); };
 				}
 			}
