@@ -84,7 +84,6 @@ namespace PX.Objects.AR
             }
 
             ARAdjust adj = (ARAdjust)e.Row;
-            ARAdjustExt extRow = sender.GetExtension<ARAdjustExt>(adj);
 
             //Disable 'Selected' checkbox if row is voided
             if (adj.Voided == true)
