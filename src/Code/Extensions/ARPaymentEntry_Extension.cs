@@ -198,8 +198,7 @@ namespace PX.Objects.AR
 
             if ((decimal?)e.NewValue != 0m && row.CuryAdjgAmt == 0m && (decimal?)e.NewValue <= extRow.UsrCCuryAdjgAmt)
             {
-                ARAdjust newRow = (ARAdjust)e.Row;
-                newRow.CuryAdjgAmt = (decimal?)extRow.UsrCCuryAdjgAmt + adjustment;
+                row.CuryAdjgAmt = extRow.UsrCCuryAdjgAmt + adjustment;
             }
 
             baseevent(sender, e);
